@@ -8,9 +8,9 @@ namespace selnoNia.APIs.Providers.NetEase
     public class NetEaseApi
     {
         /// <summary>
-        /// The API base URL
+        /// The API base URL (setting "netease.apiBaseUrl")
         /// </summary>
-        public const string API_BASE_URL = "https://api.t.163.com/";
+        public static readonly string API_BASE_URL = System.Configuration.ConfigurationManager.AppSettings["netease.apiBaseUrl"];
 
         public static dynamic CallGet(string url, string accessToken)
         {

@@ -5,6 +5,8 @@ using System.Web.Mvc;
 
 using selnoNia.Models;
 using selnoNia.APIs;
+using selnoNia.APIs.Providers.Sina;
+using selnoNia.APIs.Providers.Tencent;
 
 namespace selnoNia.Sample.MVC.Controllers
 {

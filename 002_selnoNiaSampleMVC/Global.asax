@@ -1,0 +1,1 @@
+<%@ Application Inherits="selnoNia.Sample.MVC.MvcApplication" Language="C#" %>
