@@ -21,13 +21,15 @@ namespace Tests
         };
 
         [Theory]
-        [InlineData("Sina")]
-        [InlineData("Tencent")]
-        [InlineData("NetEase")]
-        [InlineData("RenRen")]
-        public async Task Signing_in_lands_on_the_providers_Index(string provider)
+        [InlineData("Sina", "RenRen")]
+        [InlineData("Tencent", "Sina")]
+        [InlineData("NetEase", "Tencent")]
+        [InlineData("RenRen", "NetEase")]
+        public async Task Signing_in_lands_on_the_providers_Index(string provider, string signedInBefore)
         {
+            await SignIn(signedInBefore, "bob");
             Assert.Contains("href=\"/" + provider + "/ShowUserInfo\"", await SignIn(provider, "alice"));
+            Assert.Contains("\"name\": \"alice\"", await Get("/" + provider + "/ShowUserInfo"));
         }
 
         [Theory]

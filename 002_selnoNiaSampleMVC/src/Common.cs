@@ -43,7 +43,7 @@ namespace selnoNia.Sample.MVC
                 {
                     if (!string.IsNullOrEmpty(k[i]))
                     {
-                        model.kv.Add(k[i], v[i]);
+                        model.kv[k[i]] = v != null && i < v.Length ? v[i] : string.Empty;
                     }
                 }
             }

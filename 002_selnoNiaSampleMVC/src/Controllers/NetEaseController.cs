@@ -10,7 +10,7 @@ namespace selnoNia.Sample.MVC.Controllers
 
         public ActionResult Index(string code)
         {
-            if (Session["accessToken"] == null)
+            if (Session["accessToken"] == null || !string.IsNullOrEmpty(code))
             {
                 if (string.IsNullOrEmpty(code))
                     return GotoIndex();

@@ -27,7 +27,7 @@ namespace selnoNia.Sample.MVC.Controllers
         /// <returns></returns>
         public ActionResult Index(string code)
         {
-            if (Session["accessToken"] == null)
+            if (Session["accessToken"] == null || !string.IsNullOrEmpty(code))
             {
                 if (!string.IsNullOrEmpty(code))
                 {

@@ -13,7 +13,7 @@ namespace selnoNia.Sample.MVC.Controllers
         public ActionResult Index(string code)
         {
             dynamic accessToken;
-            if (this.Session["accessToken"] == null)
+            if (this.Session["accessToken"] == null || !string.IsNullOrEmpty(code))
             {
                 if (!string.IsNullOrEmpty(code))
                 {

@@ -14,7 +14,7 @@ namespace selnoNia.Sample.MVC.Controllers
 
         public ActionResult Index(string code, string openid, string openkey)
         {
-            if (Session["accessToken"] == null)
+            if (Session["accessToken"] == null || !string.IsNullOrEmpty(code))
             {
                 if (!string.IsNullOrEmpty(code))
                 {
