@@ -7,8 +7,8 @@ cd "$(dirname "$0")"
 dotnet build -v q -nologo
 mkdir -p .run/tmp
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
-python3 stubs/providers.py 002_selnoNiaSampleMVC/Web.config > .run/providers.log 2>&1 &
-fastcgi-mono-server4 /applications=/:"$PWD/002_selnoNiaSampleMVC" /socket=tcp:127.0.0.1:9000 > .run/fastcgi.log 2>&1 &
+python3 stubs/providers.py selnoNia.Sample.MVC/Web.config > .run/providers.log 2>&1 &
+fastcgi-mono-server4 /applications=/:"$PWD/selnoNia.Sample.MVC" /socket=tcp:127.0.0.1:9000 > .run/fastcgi.log 2>&1 &
 nginx -p .run -c ../nginx.conf &
 for i in $(seq 60); do curl -sf -o /dev/null http://127.0.0.1:8080/ && break; sleep 1; done
 if [ "$1" = test ]; then

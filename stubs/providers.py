@@ -2,7 +2,7 @@
 """Stand-in for the OAuth2 sign-in and API servers of Sina, Tencent, NetEase and RenRen, which can't be
 reached from here. Not the providers' code: a small server written from the calls that the site makes.
 
-    python3 stubs/providers.py 002_selnoNiaSampleMVC/Web.config
+    python3 stubs/providers.py selnoNia.Sample.MVC/Web.config
 
 It takes the apps (key, secret) and its own address from the site's settings, and serves for each
 provider /{provider}/authorize, /{provider}/access_token and the API calls under /{provider}/api/.
