@@ -61,12 +61,12 @@ namespace selnoNia.Sample.MVC.Controllers
         [NonAction()]
         public string TencentCall(DebugToolFormModel model)
         {
-            dynamic accessToken = ((dynamic)Session["accessToken"]).openid;
+            dynamic openid = ((dynamic)Session["accessToken"]).openid;
 
             string data = string.Empty;
 
             IDictionary<string, object> header = new Dictionary<string, object>();
-            header.Add("openid", accessToken);
+            header.Add("openid", openid);
 
             IApi api = HandlerHelper.GetApi<IApi>(CtorApi.Tencent);
 

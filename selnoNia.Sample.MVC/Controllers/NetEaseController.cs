@@ -38,9 +38,9 @@ namespace selnoNia.Sample.MVC.Controllers
             if (Session["accessToken"] == null)
                 return GotoIndex();
 
-            dynamic newsNetEaseToken = Session["accessToken"];
-            var uid = newsNetEaseToken.uid;
-            var access_token = newsNetEaseToken.access_token;
+            dynamic accessToken = Session["accessToken"];
+            var uid = accessToken.uid;
+            var access_token = accessToken.access_token;
             #endregion
 
             #region 调用接口
@@ -65,18 +65,18 @@ namespace selnoNia.Sample.MVC.Controllers
             if (Session["accessToken"] == null)
                 return GotoIndex();
 
-            dynamic newsNetEaseToken = Session["accessToken"];
-            var uid = newsNetEaseToken.uid;
-            var access_token = newsNetEaseToken.access_token;
+            dynamic accessToken = Session["accessToken"];
+            var uid = accessToken.uid;
+            var access_token = accessToken.access_token;
             #endregion
 
             #region 调用相关接口
             var status = "Time: " + System.DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fffff") + ": 这是一条来自selnoNia组件发出的1条测试微博信息！";
 
-            var parame = new System.Collections.Generic.Dictionary<string, string>();
-            parame.Add("status", Server.UrlEncode(status));
+            var param = new System.Collections.Generic.Dictionary<string, string>();
+            param.Add("status", Server.UrlEncode(status));
 
-            var jsonData = NetEaseApi.CallPost("statuses/update.json", access_token, parame);
+            var jsonData = NetEaseApi.CallPost("statuses/update.json", access_token, param);
 
             NetEaseError netEaseError;
             var hasError = NetEaseApi.HasError(jsonData, out netEaseError);

@@ -67,16 +67,16 @@ namespace selnoNia.Sample.MVC.Controllers
             else
             {
                 dynamic accessToken = Session["accessToken"];
-                var openid = accessToken.access_token;
-                var userInfo = RenRenApi.CallPost("users.getInfo", openid, new Dictionary<string, string>());
-                RenRenError rq;
-                if (!RenRenApi.HasError(userInfo, out rq))
+                var access_token = accessToken.access_token;
+                var userInfo = RenRenApi.CallPost("users.getInfo", access_token, new Dictionary<string, string>());
+                RenRenError err;
+                if (!RenRenApi.HasError(userInfo, out err))
                 {
                     return View(userInfo);
                 }
                 else
                 {
-                    Session["err"] = rq;
+                    Session["err"] = err;
                     return RedirectToAction("Error");
                 }
             }
@@ -100,21 +100,21 @@ namespace selnoNia.Sample.MVC.Controllers
             {
                 dynamic accessToken = Session["accessToken"];
                 var uid = accessToken.uid;
-                var openId = accessToken.access_token;
+                var access_token = accessToken.access_token;
                 string msg = "Time: " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fffff") + ": 这是一条来自selnoNia组件发出的1条测试微博信息！";
                 //POST参数
                 Dictionary<string, string> aditional = new Dictionary<string, string>();
                 aditional.Add("content", Server.UrlEncode(msg));
                 aditional.Add("title", Server.UrlEncode(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fffff") + " selnoNia组件测试日志"));
-                var rs = RenRenApi.CallPost("blog.addBlog", openId, aditional);
-                RenRenError rq;
-                if (!RenRenApi.HasError(rs, out rq))
+                var result = RenRenApi.CallPost("blog.addBlog", access_token, aditional);
+                RenRenError err;
+                if (!RenRenApi.HasError(result, out err))
                 {
                     return View();
                 }
                 else
                 {
-                    Session["err"] = rq;
+                    Session["err"] = err;
                     return RedirectToAction("Error");
                 }
             }
@@ -127,8 +127,8 @@ namespace selnoNia.Sample.MVC.Controllers
         /// <returns></returns>
         public ActionResult Error()
         {
-            RenRenError rq = Session["err"] as RenRenError;
-            return View(rq);
+            RenRenError err = Session["err"] as RenRenError;
+            return View(err);
         }
 
         #endregion 错误 Action Method

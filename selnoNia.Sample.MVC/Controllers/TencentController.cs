@@ -84,10 +84,10 @@ namespace selnoNia.Sample.MVC.Controllers
             var openid = accessToken.openid;
 
             string content = "Time: " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fffff") + ": 这是一条来自selnoNia组件发出的1条测试微博信息！";
-            Dictionary<string, string> dics = new Dictionary<string, string>();
-            dics.Add("content", Server.UrlEncode(content));
+            Dictionary<string, string> param = new Dictionary<string, string>();
+            param.Add("content", Server.UrlEncode(content));
 
-            dynamic result = TencentApi.CallPost("t/add?format=json", access_token, openid, dics);
+            dynamic result = TencentApi.CallPost("t/add?format=json", access_token, openid, param);
             TencentError error;
             if (!TencentApi.HasError(result, out error))
             {

@@ -49,8 +49,8 @@ namespace selnoNia.APIs.Providers.NetEase
         /// </returns>
         public static bool HasError(dynamic result, out NetEaseError outputErr)
         {
-            var err = HasError(result);
-            if (err)
+            var hasError = HasError(result);
+            if (hasError)
             {
                 outputErr = new NetEaseError
                 {
@@ -65,7 +65,7 @@ namespace selnoNia.APIs.Providers.NetEase
                 outputErr = null;
             }
 
-            return err;
+            return hasError;
         }
 
         #region private
