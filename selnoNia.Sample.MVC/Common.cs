@@ -16,7 +16,7 @@ namespace selnoNia.Sample.MVC
     {
         public override void OnActionExecuting(ActionExecutingContext filterContext)
         {
-            if (!(filterContext.HttpContext.Request.IsAjaxRequest()))
+            if (!filterContext.HttpContext.Request.IsAjaxRequest())
             {
                 filterContext.Result = new RedirectResult("~/");
             }

@@ -63,8 +63,6 @@ namespace selnoNia.Sample.MVC.Controllers
         {
             dynamic openid = ((dynamic)Session["accessToken"]).openid;
 
-            string data = string.Empty;
-
             IDictionary<string, object> header = new Dictionary<string, object>();
             header.Add("openid", openid);
 

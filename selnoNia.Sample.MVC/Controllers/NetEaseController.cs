@@ -26,8 +26,7 @@ namespace selnoNia.Sample.MVC.Controllers
                 }
                 Session.Add("accessToken", token);
 
-                object m = new object();
-                return View(m);
+                return View(new object());
             }
             return View(new object());
         }
@@ -66,7 +65,6 @@ namespace selnoNia.Sample.MVC.Controllers
                 return GotoIndex();
 
             dynamic accessToken = Session["accessToken"];
-            var uid = accessToken.uid;
             var access_token = accessToken.access_token;
             #endregion
 

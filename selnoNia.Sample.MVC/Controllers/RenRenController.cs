@@ -99,7 +99,6 @@ namespace selnoNia.Sample.MVC.Controllers
             else
             {
                 dynamic accessToken = Session["accessToken"];
-                var uid = accessToken.uid;
                 var access_token = accessToken.access_token;
                 string msg = "Time: " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fffff") + ": 这是一条来自selnoNia组件发出的1条测试微博信息！";
                 //POST参数

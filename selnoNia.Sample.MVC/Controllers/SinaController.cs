@@ -26,8 +26,7 @@ namespace selnoNia.Sample.MVC.Controllers
                         this.Session.Remove("accessToken");
                     }
                     this.Session.Add("accessToken", accessToken);
-                    var model = new object();
-                    return View(model);
+                    return View(new object());
                 }
                 else
                 {
@@ -65,7 +64,6 @@ namespace selnoNia.Sample.MVC.Controllers
                 return this.GotoIndex();
             }
             dynamic accessToken = Session["accessToken"];
-            var uid = accessToken.uid;
             var access_token = accessToken.access_token;
             string msg = "Time: " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.fffff") + ": 这是一条来自selnoNia组件发出的1条测试微博信息！";
 

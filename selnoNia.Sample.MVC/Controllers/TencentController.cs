@@ -29,8 +29,7 @@ namespace selnoNia.Sample.MVC.Controllers
                     accessToken.openkey = openkey;
                     //维护session
                     Session.Add("accessToken", accessToken);
-                    object model = new object();
-                    return View(model);
+                    return View(new object());
                 }
                 return GotoIndex();
             }
@@ -50,7 +49,6 @@ namespace selnoNia.Sample.MVC.Controllers
             }
 
             dynamic accessToken = Session["accessToken"];
-            var name = accessToken.name;
             var access_token = accessToken.access_token;
             var openid = accessToken.openid;
            
@@ -58,8 +56,7 @@ namespace selnoNia.Sample.MVC.Controllers
             TencentError error;
             if (!TencentApi.HasError(result, out error))
             {
-                var record = result.data;
-                return View(record);
+                return View(result.data);
             }
             else
             {
@@ -79,7 +76,6 @@ namespace selnoNia.Sample.MVC.Controllers
                 return GotoIndex();
             }
             dynamic accessToken = Session["accessToken"];
-            var name = accessToken.name;
             var access_token = accessToken.access_token;
             var openid = accessToken.openid;
 
